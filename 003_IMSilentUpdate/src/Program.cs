@@ -2,6 +2,7 @@ using System;
 using SOLRATRA.InstallManagerData.Interface;
 using SOLRATRA.InstallManagerData.Factories;
 using SOLRATRA.InstallManagerData.Classes;
+using SOLRATRA.NetTools;
 using SOLRATRA.NetTools.Helpers;
 
 namespace IMSilentUpdate
@@ -42,7 +43,7 @@ namespace IMSilentUpdate
                 dataProvider.Logger?.WriteLine($"Using the {(userConsentForArchon ? "dynamic url mechanism" : "Intrepid url")} to check updates.");
                 // The flag is true when there is no consent, choosing the Intrepid url instead of
                 // the dynamic mechanism.
-                if (dataProvider.isUpdateAvailable(ref metaData, !userConsentForArchon))
+                if (dataProvider.isUpdateAvailable(out metaData, !userConsentForArchon))
                 {
                     dataProvider.Logger?.WriteLine($"SOLRATRA Update available for version {metaData?.GetVersion()}.");
 
@@ -70,7 +71,7 @@ namespace IMSilentUpdate
                     // launched.
                     if (!string.IsNullOrEmpty(file))
                     {
-                        archonInstallerCLI = metaData?.GetVersion() >= version6 ? (InstallManagerParam.IM60Notify | InstallManagerParam.Quiet) : (InstallManagerParam.IM52Notify | InstallManagerParam.Quiet);
+                        archonInstallerCLI = metaData?.GetVersion() >= version6 ? InstallManagerParam.ArchonUpdateWithToast : InstallManagerParam.AllSilentWithToast;
                         imController.LaunchInstallerSilent(file, dataProvider.getCLIParam(archonInstallerCLI), true);
                     }
                 }
