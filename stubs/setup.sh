@@ -42,13 +42,12 @@ grep -q "updates.vendor.example" /etc/hosts || echo "127.0.0.1 updates.vendor.ex
 
 gcc -shared -fPIC -Wl,-soname,libWtsapi32.so -o $S/libWtsapi32.so stubs/wtsapi32.c
 INSTALLER=stubs/InstallerStandIn/bin/Debug/net48/SOLRATRAInstallationManager.exe
-osslsigncode sign -certs $S/torritix.crt -key $S/torritix.key -in $INSTALLER \
-    -out $S/www/installer/SOLRATRAInstallationManager.exe.new >/dev/null
-osslsigncode sign -certs $S/other.crt -key $S/other.key -in $INSTALLER \
-    -out $S/www/installer/other-signer/SOLRATRAInstallationManager.exe.new >/dev/null
-for f in $S/www/installer/SOLRATRAInstallationManager.exe $S/www/installer/other-signer/SOLRATRAInstallationManager.exe; do
-    mv -f $f.new $f
-done
+sign() { # certificate output
+    rm -f $2
+    osslsigncode sign -certs $S/$1.crt -key $S/$1.key -in $INSTALLER -out $2 >/dev/null
+}
+sign torritix $S/www/installer/SOLRATRAInstallationManager.exe
+sign other $S/www/installer/other-signer/SOLRATRAInstallationManager.exe
 
 pkill -f update_server.py || true
 nohup python3 stubs/update_server.py $S/www $S/server.crt $S/server.key >$S/server.log 2>&1 </dev/null &
