@@ -8,7 +8,7 @@ namespace IMSilentUpdate.Tests
 {
     public class InstallManagerDataTests
     {
-        private const string UNINSTALL_KEY = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{D2DA930B-CB5D-4DD6-BF62-BE6C310A353D}";
+        internal const string UNINSTALL_KEY = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{D2DA930B-CB5D-4DD6-BF62-BE6C310A353D}";
 
         [Fact]
         public void CommandLinesOfTheSilentUpdate()

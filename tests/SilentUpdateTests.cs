@@ -15,7 +15,7 @@ namespace IMSilentUpdate.Tests
     /// </summary>
     public class SilentUpdateTests : IDisposable
     {
-        private const string UNINSTALL_KEY = @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{D2DA930B-CB5D-4DD6-BF62-BE6C310A353D}";
+        private const string UNINSTALL_KEY = InstallManagerDataTests.UNINSTALL_KEY;
         private const string BIOS_KEY = @"HARDWARE\DESCRIPTION\System\BIOS";
         private const string SETTINGS = FlagRegistryHelper.SETTINGS_KEY;
         private const string LAST_RUN = "SOLRATRAUpdateLastRunTime";
