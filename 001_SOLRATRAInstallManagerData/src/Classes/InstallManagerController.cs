@@ -4,6 +4,7 @@ using SOLRATRA.NetTools.Classes;
 using SOLRATRA.NetTools.Helpers;
 using SOLRATRASecurity;
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -27,7 +28,7 @@ namespace SOLRATRA.InstallManagerData.Classes
 				TorritixDigitalSignatureVerifier ds = new TorritixDigitalSignatureVerifier();
 				if ((filename != null) && File.Exists(filename) && ds.IsTorritixSigned(filename))
 				{
-					Process p = new Process()
+					using (Process p = new Process()
 					{
 						StartInfo = new ProcessStartInfo()
 						{
@@ -36,12 +37,20 @@ namespace SOLRATRA.InstallManagerData.Classes
 							Verb = "runas",
 							UseShellExecute = true
 						}
-					};
-
-					ret = p.Start();
-					if (p.WaitForExit(30 * 60 * 1000))
+					})
 					{
-						Logger?.WriteLine("SOLRATRAInstallationManager Process ExitCode: " + p.ExitCode.ToString());
+						try
+						{
+							ret = p.Start();
+							if (p.WaitForExit(30 * 60 * 1000))
+							{
+								Logger?.WriteLine("SOLRATRAInstallationManager Process ExitCode: " + p.ExitCode.ToString());
+							}
+						}
+						catch (Win32Exception exception)
+						{
+							Logger?.WriteLine("LaunchInstallerSilent Exception: " + exception.Message.ToString());
+						}
 					}
 				}
 

@@ -160,6 +160,7 @@ namespace SOLRATRA.InstallManagerData.Classes
 
                 Logger?.WriteLine("UpdateMetadataManager.GetDynamicUpdateSupportedPlatforms: PlatformUpdate metadata file downloaded from internet");
                 string text = File.ReadAllText(locationPlatformUpdateFile);                
+                File.Delete(locationPlatformUpdateFile);
                 SecureJsonHelper helper = new SecureJsonHelper();
 
                 if (!helper.DeserializeAndVerifySecureJson(text, PublicCert, out string jsonStr))
@@ -206,7 +207,9 @@ namespace SOLRATRA.InstallManagerData.Classes
             }
 
             Metadata metadata = null;
-            if (new XmlHelper() { Logger = Logger }.DeserializeXml(tempFile, ref metadata))
+            bool deserialized = new XmlHelper() { Logger = Logger }.DeserializeXml(tempFile, ref metadata);
+            File.Delete(tempFile);
+            if (deserialized)
             {
                 return (true, metadata);
             }
