@@ -3,7 +3,6 @@ using SOLRATRA.NetTools.Helpers;
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Text;
 using Xunit;
 
@@ -149,8 +148,8 @@ namespace IMSilentUpdate.Tests
 
         private static void AssertNoInstallerLeftInTemp()
         {
-            Assert.Empty(Directory.GetDirectories(Path.GetTempPath())
-                .Where(folder => File.Exists(Path.Combine(folder, "SOLRATRAInstallationManager.exe"))));
+            Assert.DoesNotContain(Directory.GetDirectories(Path.GetTempPath()),
+                folder => File.Exists(Path.Combine(folder, "SOLRATRAInstallationManager.exe")));
         }
 
         private static void Publish(string content, string extension, string folder = "")
