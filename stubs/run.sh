@@ -4,7 +4,7 @@
 # active; unset, there is no console session.
 cd "$(dirname "$0")/.."
 LD_PRELOAD=$PWD/stubs/.state/libWtsapi32.so LD_LIBRARY_PATH=$PWD/stubs/.state \
-    mono 003_IMSilentUpdate/bin/Debug/net48/IMSilentUpdate.exe
+    mono IMSilentUpdate/bin/Debug/net48/IMSilentUpdate.exe
 code=$?
 echo "IMSilentUpdate exit code: $code"
 exit $code

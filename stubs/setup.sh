@@ -7,7 +7,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 S=stubs/.state
-OUT=003_IMSilentUpdate/bin/Debug/net48
+OUT=IMSilentUpdate/bin/Debug/net48
 
 if ! command -v mono >/dev/null || ! command -v osslsigncode >/dev/null || ! command -v python3 >/dev/null; then
     apt-get update -qq
