@@ -44,7 +44,7 @@ namespace IMSilentUpdate
             {
                 IntPtr buffer;
                 int length = 0;
-                WTS_CONNECTSTATE_CLASS session_info = WTS_CONNECTSTATE_CLASS.WTSDown;
+                WTS_CONNECTSTATE_CLASS connectState = WTS_CONNECTSTATE_CLASS.WTSDown;
                 // IntPtr.Zero queries the local server.
                 if (WTSQuerySessionInformation(IntPtr.Zero, sessionId, WTS_INFO_CLASS.WTSConnectState, out buffer, out length))
                 {
@@ -55,10 +55,10 @@ namespace IMSilentUpdate
                     {
                         // The native value is cast straight to the enum, so its order must match
                         // the native ordinals.
-                        session_info = (WTS_CONNECTSTATE_CLASS)Marshal.ReadInt32(buffer);
+                        connectState = (WTS_CONNECTSTATE_CLASS)Marshal.ReadInt32(buffer);
                         WTSFreeMemory(buffer);
-                        dataProvider.Logger?.WriteLine($"Current user connection status: {session_info}");
-                        return (session_info.Equals(WTS_CONNECTSTATE_CLASS.WTSActive) ? true : false);
+                        dataProvider.Logger?.WriteLine($"Current user connection status: {connectState}");
+                        return (connectState.Equals(WTS_CONNECTSTATE_CLASS.WTSActive) ? true : false);
                     }
                 }
             }

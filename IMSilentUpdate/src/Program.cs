@@ -21,7 +21,7 @@ namespace IMSilentUpdate
             IInstallManagerController imController;
             Metadata metaData = default;
             bool userConsentForArchon;
-            InstallManagerParam archonInstallerCLI;
+            InstallManagerParam installerCLI;
 
             dataProvider = ObjectFactory.NewInstallManagerDataProvider();
             dataProvider.Logger?.WriteLine("Scheduler Begin");
@@ -71,8 +71,8 @@ namespace IMSilentUpdate
                     // launched.
                     if (!string.IsNullOrEmpty(file))
                     {
-                        archonInstallerCLI = metaData?.GetVersion() >= version6 ? InstallManagerParam.ArchonUpdateWithToast : InstallManagerParam.AllSilentWithToast;
-                        imController.LaunchInstallerSilent(file, dataProvider.getCLIParam(archonInstallerCLI), true);
+                        installerCLI = metaData?.GetVersion() >= version6 ? InstallManagerParam.ArchonUpdateWithToast : InstallManagerParam.AllSilentWithToast;
+                        imController.LaunchInstallerSilent(file, dataProvider.getCLIParam(installerCLI), true);
                     }
                 }
             }

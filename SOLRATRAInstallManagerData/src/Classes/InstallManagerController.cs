@@ -25,8 +25,8 @@ namespace SOLRATRA.InstallManagerData.Classes
 
 			try
 			{
-				TorritixDigitalSignatureVerifier ds = new TorritixDigitalSignatureVerifier();
-				if ((filename != null) && File.Exists(filename) && ds.IsTorritixSigned(filename))
+				TorritixDigitalSignatureVerifier signatureVerifier = new TorritixDigitalSignatureVerifier();
+				if ((filename != null) && File.Exists(filename) && signatureVerifier.IsTorritixSigned(filename))
 				{
 					using (Process p = new Process()
 					{

@@ -43,17 +43,17 @@ namespace SOLRATRA.InstallManagerData.Classes
             {
 				using (var root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
 				{
-					using (RegistryKey root1 = root.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{D2DA930B-CB5D-4DD6-BF62-BE6C310A353D}", false))
+					using (RegistryKey uninstallKey = root.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{D2DA930B-CB5D-4DD6-BF62-BE6C310A353D}", false))
 					{
-						if (root1 != null)
+						if (uninstallKey != null)
 						{
 							// Extract the path
-							Match match = Regex.Match(root1.GetValue("UninstallString") as string, @"""(.*)\\(.*\..*)[\\]?""", RegexOptions.IgnoreCase);
+							Match match = Regex.Match(uninstallKey.GetValue("UninstallString") as string, @"""(.*)\\(.*\..*)[\\]?""", RegexOptions.IgnoreCase);
 							if (match.Success)
 							{
 								InstallManagerData.InstallPath = Path.Combine(match.Groups[1].Value, match.Groups[2].Value);
 
-								object display = root1.GetValue("DisplayVersion");
+								object display = uninstallKey.GetValue("DisplayVersion");
 								Logger?.WriteLine("DisplayVersion: " + display?.ToString());
 								if (display != null)
 								{

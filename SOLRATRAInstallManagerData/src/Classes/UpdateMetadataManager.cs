@@ -118,16 +118,16 @@ namespace SOLRATRA.InstallManagerData.Classes
                 folderLocation = string.Empty;
                 if (!string.IsNullOrEmpty(platformUpdateJson))
                 {
-                    PlatformsByManufacturer platformName = JsonConvert.DeserializeObject<PlatformUpdateRepository>(platformUpdateJson)//deserialized json
+                    PlatformsByManufacturer platform = JsonConvert.DeserializeObject<PlatformUpdateRepository>(platformUpdateJson)//deserialized json
                         ?.DynamicURL//objects platformGroupUpdate
                         .SelectMany(g => g?.Platforms, (g, p) => new { g, p })//objects platformsByManufacturer
                         .Where(g => g.p.Manufacturer.Equals(systemManufacturer) && g.p.Model.Contains(systemProductName))
                         .Select(g => g.p)
                         .FirstOrDefault();
                     
-                    if(platformName != null)
+                    if(platform != null)
                     {
-                        folderLocation = platformName.Folder;
+                        folderLocation = platform.Folder;
                         return true;
                     }
                 }
