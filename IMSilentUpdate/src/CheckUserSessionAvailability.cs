@@ -58,7 +58,7 @@ namespace IMSilentUpdate
                         connectState = (WTS_CONNECTSTATE_CLASS)Marshal.ReadInt32(buffer);
                         WTSFreeMemory(buffer);
                         dataProvider.Logger?.WriteLine($"Current user connection status: {connectState}");
-                        return (connectState.Equals(WTS_CONNECTSTATE_CLASS.WTSActive) ? true : false);
+                        return connectState.Equals(WTS_CONNECTSTATE_CLASS.WTSActive);
                     }
                 }
             }

@@ -49,7 +49,7 @@ namespace SOLRATRA.InstallManagerData.Classes
 						}
 						catch (Win32Exception exception)
 						{
-							Logger?.WriteLine("LaunchInstallerSilent Exception: " + exception.Message.ToString());
+							Logger?.WriteLine("LaunchInstallerSilent Exception: " + exception.Message);
 						}
 					}
 				}
@@ -69,7 +69,7 @@ namespace SOLRATRA.InstallManagerData.Classes
 			}
 			catch (Exception exception)
 			{
-				Logger?.WriteLine("LaunchInstallerSilent Exception: " + exception.Message.ToString());
+				Logger?.WriteLine("LaunchInstallerSilent Exception: " + exception.Message);
 			}
 
 			Logger?.WriteLine("LaunchInstallerSilent End");
@@ -94,10 +94,10 @@ namespace SOLRATRA.InstallManagerData.Classes
 			}
 			catch(Exception exception)
 			{
-				Logger?.WriteLine("DownloadInstallManagerToTemp Exception: " + exception.Message.ToString());
+				Logger?.WriteLine("DownloadInstallManagerToTemp Exception: " + exception.Message);
 			}
 
-			Logger?.WriteLine("location: " + retLocation.ToString());
+			Logger?.WriteLine("location: " + retLocation);
 			Logger?.WriteLine("DownloadInstallManagerToTemp End");
 			return retLocation;
 		}

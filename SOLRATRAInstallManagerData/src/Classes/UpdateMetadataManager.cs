@@ -149,8 +149,6 @@ namespace SOLRATRA.InstallManagerData.Classes
             }
             try
             {
-                var dload = new LiteFileDownloader();
-                dload.Logger = Logger;
                 // Downloading the PlatformUpdate.json from METADATA url + /PlatformUpdate.json
                 if (!DownloadPlatformUpdateData(PLATFORM_UPDATE_FILENAME, out string locationPlatformUpdateFile))
                     return false;
